@@ -15,7 +15,7 @@ public enum Direction {
 	None
 }
 
-public static class EnumExtension {
+public static class EnumExtensions {
 	public class Extensions {
 		/// <summary>
 		/// Opposite the specified dir.
