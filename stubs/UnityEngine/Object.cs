@@ -51,6 +51,11 @@ namespace UnityEngine {
 			return (T)(Object)copy.components[component.gameObject.components.IndexOf(component)];
 		}
 
+		/// <summary>The components of type T on active objects, in the order the objects were made.</summary>
+		public static T[] FindObjectsOfType<T>() where T : Object {
+			return Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<T>()).ToArray();
+		}
+
 		public static void Destroy(Object o) {
 			if (Alive(o)) {
 				Engine.pendingDestroys.Add(o);

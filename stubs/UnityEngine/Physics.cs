@@ -127,6 +127,12 @@ namespace UnityEngine {
 			return hits.OrderBy(h => h.distance).ToArray();
 		}
 
+		/// <summary>The enabled colliders of active objects whose bounds hold the point.</summary>
+		public static Collider2D[] OverlapPointAll(Vector2 point) {
+			return Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<Collider2D>())
+				.Where(c => c.enabled && c.bounds.Contains(new Vector3(point.x, point.y, c.bounds.center.z))).ToArray();
+		}
+
 		internal static void Step(float dt) {
 			foreach (var go in Engine.objects.ToList().Where(o => o.activeInHierarchy)) {
 				foreach (var body in go.GetComponents<Rigidbody2D>()) {
