@@ -285,6 +285,7 @@ public class World : MonoBehaviour {
 
 	public Ship MakeShip(string name) {
 		var ship = Instantiate(shipPrefab).GetComponent<Ship>();
+		ship.name = name;
 		// Parented under roomRoot so that Clear destroys it. Its pointer goes under
 		// shipPointerRoot for the same reason.
 		ship.transform.parent = roomRoot.transform;

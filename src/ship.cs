@@ -530,11 +530,7 @@ public class Ship : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHand
         }
         ships.Add(this);
         foreach(Ship s in lifeSupportConnections.Keys) {
-            // This follows only the first unvisited neighbour, so the result is one chain of
-            // connections, not the full set of connected ships.
-            if(!ships.Contains(s)) {
-                return s.GetLifeSupportConnectedShips(ships);
-            }
+            s.GetLifeSupportConnectedShips(ships);
         }
         return ships;
     }
