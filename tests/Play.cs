@@ -47,6 +47,32 @@ public class Play : IDisposable {
 		return room.ship;
 	}
 
+	public T One<T>() where T : UnityEngine.Object {
+		return UnityEngine.Object.FindObjectsOfType<T>().First();
+	}
+
+	/// <summary>The station's room at the grid cell.</summary>
+	public Room At(int x, int y) {
+		return world.GetFixedRoom(new Vector2(x, y));
+	}
+
+	public Alien Soul(Room room) {
+		var alien = world.MakeAlien(Color.white);
+		room.AddAlien(alien);
+		return alien;
+	}
+
+	/// <summary>Runs the game until done holds, fixing arriving ships in place where asked.</summary>
+	public void Until(Func<bool> done, bool fixShips = false, float seconds = 90) {
+		for (float t = 0; !done(); t += 0.25f) {
+			Assert.True(t < seconds, "not done in time");
+			if (fixShips) {
+				world.ships.Where(s => !s.isFixed).ToList().ForEach(s => s.SetFixed(true));
+			}
+			Do("wait 0.25");
+		}
+	}
+
 	public void Dispose() {
 		File.Delete(prefs);
 		Assert.Empty(Engine.errors);
