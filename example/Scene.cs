@@ -84,6 +84,7 @@ public static class Scene {
 		Box(airlock, 1, 2.5f);
 		var lockComponent = Get<Airlock>(airlock);
 		lockComponent.door = Make("Door", airlock.transform, typeof(SpriteRenderer));
+		lockComponent.isOpen = false;
 		lockComponent.openSound = new AudioClip { name = "open" };
 		lockComponent.closeSound = new AudioClip { name = "close" };
 		lockComponent.lockSound = new AudioClip { name = "lock" };
