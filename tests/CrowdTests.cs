@@ -37,6 +37,24 @@ public class CrowdTests {
 	}
 
 	[Fact]
+	public void ArrowSpritesFollowTheIncomingSides() {
+		using var play = new Play().Station();
+		var arrow = play.At(-1, 1).SetMoveArrow(Direction.Right);
+		var sprite = arrow.spriteRenderer;
+		arrow.AddIncoming(Direction.Up, true);
+		Assert.True(sprite.sprite == arrow.cornerSprite && sprite.flipY);
+		arrow.AddIncoming(Direction.Left);
+		Assert.True(sprite.sprite == arrow.lboneSprite && sprite.flipY);
+		arrow.AddIncoming(Direction.Down, true);
+		arrow.AddIncoming(Direction.Up);
+		Assert.Same(arrow.tboneSprite, sprite.sprite);
+		arrow.AddIncoming(Direction.Left);
+		Assert.Same(arrow.allSprite, sprite.sprite);
+		arrow.SetOutgoing(Direction.Down);
+		Assert.Equal(270, arrow.transform.eulerAngles.z, 3);
+	}
+
+	[Fact]
 	public void AClickHurtsAnAlienOnceASecondAndReachesItsRoom() {
 		using var play = new Play().Station();
 		var room = play.At(-1, 1);

@@ -22,6 +22,7 @@ public class ShipTests {
 		a.rooms[0].FindLocks();
 		play.Do("wait 1.5");
 		Assert.All(new[] { a, b, c }, s => Assert.Same(station, s.lifeSupportSource));
+		Assert.False(play.At(-1, 1).roomLocks.ContainsKey(Direction.Left));
 
 		play.Do("click -7.5 0");
 		Assert.Same(a, b.lifeSupportSource);
@@ -173,6 +174,8 @@ public class ShipMoveTests {
 		Assert.DoesNotContain(ship, station.subShips);
 		Assert.NotSame(station.body, ship.body);
 		Assert.Equal(1000, ship.body.mass);
+		Assert.Null(play.world.GetFixedRoom(new Vector2(-2, 0)));
+		Assert.NotNull(play.At(-1, 0));
 		Assert.Single(ship.targetPositions);
 		play.Until(() => !ship.HasTarget(), seconds: 20);
 		Assert.Equal(new Vector2(-6, 0), ship.rooms[0].GetPos());
