@@ -256,7 +256,7 @@ public class Game {
 				s.AppendLine(Alien(alien));
 			}
 		}
-		foreach (var hint in UnityEngine.Object.FindObjectsOfType<LifeSupportHint>().Where(h => h.text.enabled && h.ship != null)) {
+		foreach (var hint in UnityEngine.Object.FindObjectsOfType<LifeSupportHint>().Where(h => h.text.enabled && h.text.text != "" && h.ship != null)) {
 			s.AppendLine("hint \"" + hint.ship.name + "\" " + hint.text.text);
 		}
 		foreach (var pointer in UnityEngine.Object.FindObjectsOfType<ShipPointer>().Where(p => p.image.enabled && p.ship)) {
