@@ -126,10 +126,6 @@ namespace UnityEngine {
 			this.angle = angle;
 		}
 
-		public static Quaternion identity { get { return new Quaternion(0); } }
-
-		public Vector3 eulerAngles { get { return new Vector3(0, 0, (angle % 360 + 360) % 360); } }
-
 		public static Quaternion AngleAxis(float angle, Vector3 axis) {
 			return new Quaternion(axis.z < 0 ? -angle : angle);
 		}
@@ -149,7 +145,6 @@ namespace UnityEngine {
 		}
 
 		public static Color white { get { return new Color(1, 1, 1); } }
-		public static Color black { get { return new Color(0, 0, 0); } }
 		public static Color red { get { return new Color(1, 0, 0); } }
 		public static Color green { get { return new Color(0, 1, 0); } }
 		public static Color blue { get { return new Color(0, 0, 1); } }

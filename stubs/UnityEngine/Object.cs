@@ -226,12 +226,6 @@ namespace UnityEngine {
 
 		public Transform parent { get { return parentTransform; } set { SetParent(value); } }
 
-		public int childCount { get { return children.Count; } }
-
-		public Transform GetChild(int index) {
-			return children[index];
-		}
-
 		static float Normalize(float degrees) {
 			degrees %= 360;
 			return degrees < 0 ? degrees + 360 : degrees;

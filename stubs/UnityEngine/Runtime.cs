@@ -35,7 +35,7 @@ namespace UnityEngine {
 	/// <summary>What the host set for this frame; key and button changes are seen for one frame.</summary>
 	public static class Input {
 		static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-		static bool[] button = new bool[3], buttonDown = new bool[3], buttonUp = new bool[3];
+		static bool[] button = new bool[3], buttonDown = new bool[3];
 		static float scroll;
 
 		public static Vector3 mousePosition;
@@ -45,7 +45,6 @@ namespace UnityEngine {
 		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
 		public static bool GetMouseButton(int b) { return button[b]; }
 		public static bool GetMouseButtonDown(int b) { return buttonDown[b]; }
-		public static bool GetMouseButtonUp(int b) { return buttonUp[b]; }
 
 		public static float GetAxis(string axis) {
 			return axis == "Mouse ScrollWheel" ? scroll * 0.1f : 0;
@@ -66,8 +65,8 @@ namespace UnityEngine {
 		}
 
 		public static void SetMouseButton(int b, bool pressed) {
-			if (pressed != button[b]) {
-				(pressed ? buttonDown : buttonUp)[b] = true;
+			if (pressed && !button[b]) {
+				buttonDown[b] = true;
 			}
 			button[b] = pressed;
 		}
@@ -80,7 +79,6 @@ namespace UnityEngine {
 			down.Clear();
 			up.Clear();
 			buttonDown = new bool[3];
-			buttonUp = new bool[3];
 			scroll = 0;
 		}
 
