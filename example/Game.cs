@@ -48,10 +48,13 @@ public class Game {
 			return "";
 		}
 		try {
-			var n = words[0] == "button" || words[0] == "key" || words[0] == "print" ? null : words.Skip(1).Select(P).ToArray();
+			float N(int i) {
+				return P(words[i + 1]);
+			}
+			int count = words.Length - 1;
 			switch (words[0]) {
 			case "wait":
-				Frames(n[0]);
+				Frames(N(0));
 				return "";
 			case "key":
 				var key = Enum.Parse<KeyCode>(words[1]);
@@ -61,24 +64,24 @@ public class Game {
 				Frames(FRAME);
 				return "";
 			case "scroll":
-				Input.SetScroll(n[0]);
+				Input.SetScroll(N(0));
 				Frames(FRAME);
 				return "";
 			case "hover":
-				Hover(n[0], n[1]);
+				Hover(N(0), N(1));
 				Frames(FRAME);
 				return "";
 			case "click":
-				Click(n[0], n[1], n.Length > 2 ? (int)n[2] : 1);
+				Click(N(0), N(1), count > 2 ? (int)N(2) : 1);
 				return "";
 			case "drag":
-				if (n.Length < 4 || n.Length % 2 != 0) {
+				if (count < 4 || count % 2 != 0) {
 					throw new FormatException("drag takes two points or more");
 				}
-				Drag(n);
+				Drag(words.Skip(1).Select(P).ToArray());
 				return "";
 			case "rightdrag":
-				RightDrag(n[0], n[1], n[2], n[3]);
+				RightDrag(N(0), N(1), N(2), N(3));
 				return "";
 			case "button":
 				var label = string.Join(" ", words.Skip(1));
@@ -94,8 +97,8 @@ public class Game {
 				return "";
 			case "touch":
 			case "untouch":
-				var a = Under(n[0], n[1]);
-				var b = Under(n[2], n[3]);
+				var a = Under(N(0), N(1));
+				var b = Under(N(2), N(3));
 				if (a == null || b == null) {
 					throw new ArgumentException("nothing there");
 				}
