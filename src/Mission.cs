@@ -111,6 +111,7 @@ public class Mission : MonoBehaviour {
 			// Only a successful run can set a best time, and 0 counts as unset.
 			if (bestTime==0 || currentTime<bestTime){
 				bestTime = currentTime;
+				PlayerPrefs.SetFloat("BestTime."+gameObject.name,bestTime);
 			}
 		}
 		if (world.inSlowTime){

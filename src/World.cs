@@ -134,6 +134,7 @@ public class World : MonoBehaviour {
 		mainRoom = null;
 		
 		inSlowTime = false;
+		SetTimeScale();
 
 		foreach (Transform child in roomRoot.transform) {
 			Destroy(child.gameObject);

@@ -70,6 +70,7 @@ public class MissionTests {
 		Assert.False(mission.started);
 		Assert.Equal(mission.currentTime, mission.bestTime);
 		float best = mission.bestTime;
+		Assert.Equal(best, PlayerPrefs.GetFloat("BestTime.PartyRescueMission"));
 		Assert.Contains("window PartyEnd: [Retry mission] [Next mission]", play.Do("print"));
 
 		play.Do("button Retry mission", "wait 0.1");
@@ -78,7 +79,6 @@ public class MissionTests {
 		Assert.Same(mission, play.world.mission);
 		Assert.True(mission.started);
 		Assert.False(play.world.isPaused);
-		Assert.Equal(best, PlayerPrefs.GetFloat("BestTime.PartyRescueMission"));
 		FinishParty(play);
 		Assert.Equal(System.Math.Min(best, mission.currentTime), mission.bestTime);
 		play.Do("button Next mission");

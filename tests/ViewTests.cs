@@ -73,6 +73,14 @@ public class ViewTests {
 	}
 
 	[Fact]
+	public void AMissionChangeInSlowTimeGoesBackToNormalSpeed() {
+		using var play = new Play();
+		play.Do("wait 3", "button Start mission", "key Space", "button Start mission", "button Start mission", "wait 5");
+		Assert.Contains("scale 1 paused no slow no", play.Do("print"));
+		Assert.InRange(play.world.mission.currentTime, 4, 5);
+	}
+
+	[Fact]
 	public void BestTimesAreReadPerMissionName() {
 		using var play = new Play();
 		PlayerPrefs.SetFloat("BestTime.ShipCollisionMission", 42);
