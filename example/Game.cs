@@ -58,8 +58,9 @@ public class Game {
 				return "";
 			case "key":
 				var key = Enum.Parse<KeyCode>(words[1]);
+				float hold = count > 1 ? N(1) : FRAME;
 				Input.SetKey(key, true);
-				Frames(words.Length > 2 ? P(words[2]) : FRAME);
+				Frames(hold);
 				Input.SetKey(key, false);
 				Frames(FRAME);
 				return "";
@@ -85,7 +86,7 @@ public class Game {
 				return "";
 			case "button":
 				var label = string.Join(" ", words.Skip(1));
-				var button = UnityEngine.Object.FindObjectsOfType<MissionWindowButton>().FirstOrDefault(b => Label(b).Contains(label));
+				var button = label == "" ? null : UnityEngine.Object.FindObjectsOfType<MissionWindowButton>().FirstOrDefault(b => Label(b).Contains(label));
 				if (button == null) {
 					throw new ArgumentException("no shown button " + label);
 				}
@@ -137,8 +138,13 @@ public class Game {
 		return null;
 	}
 
+	/// <summary>Where the world point lies on the screen, with z 0 as in Unity's pointer.</summary>
+	static Vector3 ScreenPoint(float x, float y) {
+		return (Vector2)Camera.main.WorldToScreenPoint(new Vector3(x, y));
+	}
+
 	PointerEventData Point(float x, float y, PointerEventData.InputButton button = PointerEventData.InputButton.Left) {
-		Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, y));
+		Input.mousePosition = ScreenPoint(x, y);
 		var under = Under(x, y);
 		return new PointerEventData { button = button, pointerCurrentRaycast = new RaycastResult { gameObject = under == null ? null : under.gameObject } };
 	}
@@ -168,18 +174,21 @@ public class Game {
 		hovered = now;
 	}
 
+	/// <summary>As Unity's EventSystem, one click event a click, counting 1, 2 and on.</summary>
 	void Click(float x, float y, int count) {
 		Hover(x, y);
-		Input.SetMouseButton(0, true);
-		Frames(FRAME);
-		Input.SetMouseButton(0, false);
-		var data = Point(x, y);
-		data.clickCount = count;
-		var handler = Handler<IPointerClickHandler>(data.pointerCurrentRaycast.gameObject);
-		if (handler != null) {
-			Send(() => handler.OnPointerClick(data));
+		for (int i = 1; i <= count; i++) {
+			Input.SetMouseButton(0, true);
+			Frames(FRAME);
+			Input.SetMouseButton(0, false);
+			var data = Point(x, y);
+			data.clickCount = i;
+			var handler = Handler<IPointerClickHandler>(data.pointerCurrentRaycast.gameObject);
+			if (handler != null) {
+				Send(() => handler.OnPointerClick(data));
+			}
+			Frames(FRAME);
 		}
-		Frames(FRAME);
 	}
 
 	void Drag(float[] n) {
@@ -210,7 +219,7 @@ public class Game {
 	}
 
 	void RightDrag(float x1, float y1, float x2, float y2) {
-		Vector3 to = Camera.main.WorldToScreenPoint(new Vector3(x2, y2));
+		Vector3 to = ScreenPoint(x2, y2);
 		Point(x1, y1, PointerEventData.InputButton.Right);
 		Input.SetMouseButton(1, true);
 		Frames(FRAME);

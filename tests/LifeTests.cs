@@ -64,8 +64,6 @@ public class LifeTests {
 		using var play = new Play().Station();
 		var station = play.world.sanctuaryStation;
 		var door = play.At(1, 0).connections[Direction.Right];
-		play.Do("click 7.5 0");
-		Assert.False(door.isOpen);
 		play.Do("click 7.5 0 2");
 		Assert.True(door.isOpen);
 		Assert.Equal(1, station.spaceConnections);
@@ -73,9 +71,9 @@ public class LifeTests {
 		Assert.Equal(9999, station.lifeSupport);
 		play.Do("click 7.5 0 2");
 		Assert.False(door.isOpen);
-		play.Do("click 7.5 0 2");
-		Assert.False(door.isOpen);
 		Assert.Equal(0, station.spaceConnections);
+		play.Do("click 7.5 0");
+		Assert.False(door.isOpen);
 
 		var ship = play.Ship(-8, 0, Direction.Right);
 		play.Do("wait 0.1", "click -37.5 0");

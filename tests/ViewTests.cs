@@ -15,6 +15,7 @@ public class ViewTests {
 		Assert.True(cam.transform.position.x > -1);
 		play.Do("key F 1");
 		Assert.Equal(1, play.world.cameraControl.zoomLevel);
+		Assert.Equal(-10, cam.transform.position.z);
 		play.Do("key R 1");
 		Assert.Equal(50, cam.orthographicSize);
 		var at = cam.transform.position;
