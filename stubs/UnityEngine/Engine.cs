@@ -194,22 +194,16 @@ namespace UnityEngine {
 			}
 		}
 
-		static IEnumerable<GameObject> Tree(GameObject go) {
-			yield return go;
-			foreach (var child in go.transform.children.ToList()) {
-				if (child.gameObject.active) {
-					foreach (var o in Tree(child.gameObject)) {
-						yield return o;
-					}
-				}
-			}
+		/// <summary>The object and all under it; with activeOnly, inactive children and what lies under them are left out.</summary>
+		internal static IEnumerable<GameObject> Tree(GameObject go, bool activeOnly) {
+			return new[] { go }.Concat(go.transform.children.Where(t => !activeOnly || (t.gameObject.active && !t.destroyed)).SelectMany(t => Tree(t.gameObject, activeOnly)));
 		}
 
 		internal static void ActivationChanged(GameObject root, bool nowActive) {
 			if (loading) {
 				return;
 			}
-			foreach (var go in Tree(root).ToList()) {
+			foreach (var go in Tree(root, true).ToList()) {
 				foreach (var mb in go.components.OfType<MonoBehaviour>().ToList()) {
 					if (nowActive) {
 						Wake(mb);
@@ -235,7 +229,7 @@ namespace UnityEngine {
 				if (go.activeInHierarchy) {
 					ActivationChanged(go, false);
 				}
-				foreach (var each in AllInTree(go).ToList()) {
+				foreach (var each in Tree(go, false).ToList()) {
 					each.destroyed = true;
 					each.components.ForEach(c => c.destroyed = true);
 					objects.Remove(each);
@@ -251,10 +245,6 @@ namespace UnityEngine {
 			} else {
 				o.destroyed = true;
 			}
-		}
-
-		static IEnumerable<GameObject> AllInTree(GameObject go) {
-			return new[] { go }.Concat(go.transform.children.SelectMany(t => AllInTree(t.gameObject)));
 		}
 
 		internal static void Send(MonoBehaviour mb, string message, object argument = null) {

@@ -130,20 +130,7 @@ namespace UnityEngine {
 		}
 
 		public T[] GetComponentsInChildren<T>() {
-			var found = new List<T>();
-			if (activeInHierarchy) {
-				Collect(found);
-			}
-			return found.ToArray();
-		}
-
-		void Collect<T>(List<T> found) {
-			found.AddRange(GetComponents<T>());
-			foreach (var child in transform.children) {
-				if (child.gameObject.active && !child.destroyed) {
-					child.gameObject.Collect(found);
-				}
-			}
+			return activeInHierarchy ? Engine.Tree(this, true).SelectMany(g => g.GetComponents<T>()).ToArray() : new T[0];
 		}
 
 		public T GetComponentInParent<T>() {
