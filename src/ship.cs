@@ -840,7 +840,7 @@ public class Ship : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHand
         bool didMove = false;
         if(World.inst.mission.podPulsarEnabled && this != World.inst.sanctuaryStation) {
             if(!isFixed || IsClosed()) {
-                didMove = r == null || r == this || !r.ship.isFixed;
+                didMove = r == null || r.ship == this || !r.ship.isFixed;
             } else {
                 didMove = false;
             }

@@ -161,23 +161,24 @@ public class ShipMoveTests {
 		using var play = new Play().Station();
 		var station = play.world.sanctuaryStation;
 		var ship = play.Ship(-2, 0, Direction.Right);
+		play.world.MakeRoom(null, ship).SetPos(-3, 0, false);
 		ship.rooms[0].FindLocks();
 		play.Do("wait 1.1");
 		Assert.Same(station, ship.lifeSupportSource);
 		((Airlock)ship.rooms[0].connections[Direction.Right]).SetDoor(false);
 		Assert.Same(ship, ship.lifeSupportSource);
-		play.Do("drag -10 0 -30 0");
+		play.Do("drag -10 0 -15 0");
 		Assert.False(play.At(-1, 0).connections[Direction.Left].isOpen);
 		Assert.False(ship.isFixed);
 		Assert.Same(ship, ship.rootShip);
 		Assert.Empty(ship.connectedToShips);
 		Assert.DoesNotContain(ship, station.subShips);
 		Assert.NotSame(station.body, ship.body);
-		Assert.Equal(1000, ship.body.mass);
+		Assert.Equal(2000, ship.body.mass);
 		Assert.Null(play.world.GetFixedRoom(new Vector2(-2, 0)));
 		Assert.NotNull(play.At(-1, 0));
 		Assert.Single(ship.targetPositions);
 		play.Until(() => !ship.HasTarget(), seconds: 20);
-		Assert.Equal(new Vector2(-6, 0), ship.rooms[0].GetPos());
+		Assert.Equal(new Vector2(-3, 0), ship.rooms[0].GetPos());
 	}
 }
