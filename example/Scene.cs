@@ -169,6 +169,7 @@ public static class Scene {
 		body.freezeRotation = true;
 		var thing = Get<InteriorObject>(go);
 		thing.frictionJoint = Get<FrictionJoint2D>(go);
+		thing.defaultLinearDrag = body.drag;
 		Make("Light", go.transform, typeof(Light));
 		if (collider) {
 			Box(go, 1, 1);

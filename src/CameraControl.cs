@@ -87,9 +87,9 @@ public class CameraControl : MonoBehaviour {
 	void ZoomOrthoCamera(Vector3 zoomTowards, float amount)
 	{
 		// With size 10 and amount 1, the camera moves 10% toward the point and the size becomes 9.
-		// zoomTowards is a world point here. The shift still happens when clamping leaves the size
-		// unchanged.
-		float multiplier = (1.0f / GetComponent<Camera>().orthographicSize * amount * zoomSpeed);
+		// zoomTowards is a world point here. The shift follows the size change that clamping leaves,
+		// so there is none at a limit.
+		float multiplier = (GetComponent<Camera>().orthographicSize - Mathf.Clamp(GetComponent<Camera>().orthographicSize - amount * zoomSpeed, minZoom, maxZoom)) / GetComponent<Camera>().orthographicSize;
 		transform.position += (zoomTowards - transform.position) * multiplier;
 		GetComponent<Camera>().orthographicSize -= amount * zoomSpeed;
 		GetComponent<Camera>().orthographicSize = Mathf.Clamp(GetComponent<Camera>().orthographicSize, minZoom, maxZoom);

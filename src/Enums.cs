@@ -47,8 +47,8 @@ public static class EnumExtensions {
 			if (dir == Direction.None) {
 				return Direction.None;
 			}
-			// negative is not compatible with c# remainder operator, so: + 4	
-			return (Direction)(((int)dir + 4 + times) % 4);
+			// negative is not compatible with c# remainder operator, so: times % 4 + 4	
+			return (Direction)(((int)dir + 4 + times % 4) % 4);
 		}
 	}
 }

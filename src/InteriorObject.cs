@@ -83,6 +83,11 @@ public class InteriorObject : MonoBehaviour {
 
 		touchingRooms.Add(r);
 		
+		// Back from space, the space drag gives way to the default.
+		if (room == null && body != null) {
+			body.drag				= defaultLinearDrag;
+		}
+
 		if (room != null)
 			room.objects.Remove(this);
 		

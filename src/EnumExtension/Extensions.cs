@@ -78,9 +78,9 @@ namespace EnumExtension {
 	        if (direction == Direction.None)
 	            return Direction.None;
 
-	        // Adding 4 keeps the sum non-negative for a rotation of -1; for example, value 0
-	        // rotated by -1 gives 3.
-	        return (Direction)(((int)direction + rotateBy + 4) % 4);
+	        // The rotation's remainder plus 4 keeps the sum non-negative for any rotation; for
+	        // example, value 0 rotated by -1 gives 3.
+	        return (Direction)(((int)direction + rotateBy % 4 + 4) % 4);
 	    }
 
 	    public static bool IsClockwise(this Direction direction, Direction otherDirection) {
