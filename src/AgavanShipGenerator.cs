@@ -20,7 +20,7 @@ public class AgavanShipGenerator : RandomShipGenerator {
 		base.AddShipAliens(ship);
 		foreach (InteriorObject io in ship.objects){
 			if (io is Alien){
-				MortalEnemy me = (io as Alien).gameObject.AddComponent<MortalEnemy>();
+				MortalEnemy me = io.gameObject.AddComponent<MortalEnemy>();
 				// The cast needs the mission to be a BattleRescueMission; with any other mission
 				// this line throws.
 				me.mortalEnemyGenerator = (mission as BattleRescueMission).truaianShipGenerator;

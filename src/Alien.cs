@@ -99,7 +99,7 @@ public class Alien : InteriorObject, IPointerClickHandler {
         // 0.15 seconds after a hit, the tint is scaled by health, so at 1 of 3 hp the colour is
         // multiplied by 0.5. Clearing lastDamageTime makes this run once per hit.
         if (isAlive && lastDamageTime != 0f && Time.time - lastDamageTime > 0.15f) {
-            SetSpriteColor(this.color * (0.25f + 0.75f * (float)hp / (float)maxHp));
+            SetSpriteColor(this.color * (0.25f + 0.75f * (float)hp / maxHp));
             lastDamageTime    = 0f;
         }
     }

@@ -182,7 +182,7 @@ public class RandomShipGenerator : ShipGenerator {
 	}
 	
 	public virtual void AddShipWarpEffect(Ship ship){
-		GameObject warpEffect = (GameObject)Object.Instantiate(world.warpPrefab);
+		GameObject warpEffect = Object.Instantiate(world.warpPrefab);
 		warpEffect.transform.position = ship.transform.position;
 		// Needs at least one room that has an AudioSource child.
 		ship.rooms[0].GetComponentInChildren<AudioSource>().PlayOneShot(ship.rooms[0].warpSound);
