@@ -29,9 +29,7 @@ public class CameraControl : MonoBehaviour {
 	
 	void Update() {
 
-		bool isPaused = World.inst.isPaused;
-
-		if (!isPaused) {
+		if (!World.inst.isPaused) {
 
 			// zoom
 			if (Input.GetAxis("Mouse ScrollWheel") < 0 && zoomLevel < maxZoom || Input.GetKey(KeyCode.R) ) {

@@ -33,12 +33,11 @@ public class PartyRescueMission : Mission {
 			yield return null;
 		}
 		StopTime();
-		MissionWindow endWindowNow = endWindow;
-		endWindowNow.Show(this);
-		while (endWindowNow.IsActive()){
+		endWindow.Show(this);
+		while (endWindow.IsActive()){
 			yield return null;
 		}
-		if (endWindowNow.result==MissionWindowResult.RetryMission){
+		if (endWindow.result==MissionWindowResult.RetryMission){
 			skipIntro=true;
 			world.missionNr--;
 		}

@@ -98,8 +98,7 @@ public class RandomShipGenerator : ShipGenerator {
 	
 	public virtual void SetShipColor(Ship ship){
 		// Channels above 1 are allowed on purpose to give bright tints.
-		Color c = new Color(Random.Range(0.2f,1.4f),Random.Range(0.2f,1.4f),Random.Range(0.2f,1.4f));
-		ship.SetColor(c);
+		ship.SetColor(new Color(Random.Range(0.2f,1.4f),Random.Range(0.2f,1.4f),Random.Range(0.2f,1.4f)));
 	}
 	
 	public virtual void GenerateShipAirlocks(Ship ship){

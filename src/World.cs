@@ -273,15 +273,11 @@ public class World : MonoBehaviour {
 	}
 
 	public Connection MakeOpenConnection() {
-		var open = Instantiate(openConnectionPrefab).GetComponent<Connection>();
-		
-		return open;
+		return Instantiate(openConnectionPrefab).GetComponent<Connection>();
 	}
 	
 	public Airlock MakeAirlock() {
-		var f = Instantiate(airlockPrefab).GetComponent<Airlock>();
-		
-		return f;
+		return Instantiate(airlockPrefab).GetComponent<Airlock>();
 	}
 
 	public Ship MakeShip(string name) {
