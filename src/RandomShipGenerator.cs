@@ -120,7 +120,7 @@ public class RandomShipGenerator : ShipGenerator {
 	public virtual void PlaceShip(Ship ship){
 		Bounds shipBounds = ship.GetBounds();
 		// Adds a margin of 10 to 20 units on each axis, so ships are kept apart.
-		shipBounds.Expand(new Vector3(Random.Range(2,5)*5f,Random.Range(2,5)*5f,0));
+		shipBounds.Expand(new Vector3(Random.Range(2,5)*World.GRIDSIZE,Random.Range(2,5)*World.GRIDSIZE,0));
 		Vector2 offset = World.WorldToGridNearest(ship.transform.position-shipBounds.center);
 		Vector2 newPlacement = Vector2.zero;
 		
@@ -129,7 +129,7 @@ public class RandomShipGenerator : ShipGenerator {
 			// A random walk in steps of up to 8 grid cells, continuing until the bounds no longer
 			// overlap any ship; grid cells are 5 units.
 			newPlacement += new Vector2(Random.Range(-8,9),Random.Range(-8,9));
-			shipBounds.center = newPlacement*5f;
+			shipBounds.center = newPlacement*World.GRIDSIZE;
 			good=true; 
 			foreach (Ship other in world.ships){
 				if (other.GetBounds().Intersects(shipBounds)){

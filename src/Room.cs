@@ -103,7 +103,7 @@ public class Room : MonoBehaviour, IPointerClickHandler, IPointerEnterHandler, I
             // Ships farther away than 5 units per room of both ships combined are skipped, e.g.
             // ships of 3 and 2 rooms more than 25 apart. The s != this test compares a Ship with
             // this Room, so it holds for every ship and never exempts this room's own ship.
-            if (s != this && (s.transform.position - transform.position).magnitude > (s.rooms.Count + ship.rooms.Count) * 5f)
+            if (s != this && (s.transform.position - transform.position).magnitude > (s.rooms.Count + ship.rooms.Count) * World.GRIDSIZE)
             {
                 continue;
             }

@@ -305,9 +305,9 @@ public class Ship : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHand
     }
 
     public Bounds GetBounds() {
-        Bounds roomBounds = new Bounds(rooms[0].transform.position, new Vector3(5f, 5f, 1));
+        Bounds roomBounds = new Bounds(rooms[0].transform.position, new Vector3(World.GRIDSIZE, World.GRIDSIZE, 1));
         foreach(Room r in rooms) {
-            roomBounds.Encapsulate(new Bounds(r.transform.position, new Vector3(5f, 5f, 1)));
+            roomBounds.Encapsulate(new Bounds(r.transform.position, new Vector3(World.GRIDSIZE, World.GRIDSIZE, 1)));
         }
         return roomBounds;
     }

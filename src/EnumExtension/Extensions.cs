@@ -92,8 +92,8 @@ namespace EnumExtension {
 	    }
 
 	    public static UnityEngine.Vector2 ToOffset(this Direction direction) {
-	        // Five units per step, so Left gives (-5, 0).
-	        return direction.ToVector2() * 5f;
+	        // One grid cell per step, so Left gives (-5, 0).
+	        return direction.ToVector2() * World.GRIDSIZE;
 	    }
 	}
 }
