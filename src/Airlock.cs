@@ -37,26 +37,26 @@ public class Airlock : Connection, IPointerClickHandler {
 
         // Set to +1 when the door opens and -1 when it closes; it stays 0 when nothing changes, so
         // the counts are left alone.
-        int oldSpaceConnection          = 0;
+        int connectionChange            = 0;
 
         if (setOpen && !isOpen) {
 			this.GetComponent<AudioSource>().PlayOneShot(openSound);
 
-            oldSpaceConnection          = 1;
+            connectionChange            = 1;
         }
 
 		if (!setOpen && isOpen) {
 			this.GetComponent<AudioSource>().PlayOneShot(closeSound);
 
-            oldSpaceConnection          = -1;
+            connectionChange            = -1;
         }
 
         // Opening onto another ship counts only if the far door is already open. Opening onto no
         // room counts toward the own ship's space connections.
-        if (toRoom != null && toRoom.ship != fromRoom.ship && oldSpaceConnection != 0 && toConnection.isOpen) {
-            fromRoom.ship.ChangeLifeSupportConnection(toRoom.ship, oldSpaceConnection);
-        } else if (toRoom == null && oldSpaceConnection != 0) {
-            fromRoom.ship.ChangeLifeSupportConnection(null, oldSpaceConnection);
+        if (toRoom != null && toRoom.ship != fromRoom.ship && connectionChange != 0 && toConnection.isOpen) {
+            fromRoom.ship.ChangeLifeSupportConnection(toRoom.ship, connectionChange);
+        } else if (toRoom == null && connectionChange != 0) {
+            fromRoom.ship.ChangeLifeSupportConnection(null, connectionChange);
         }
 
         door.SetActive(!setOpen);

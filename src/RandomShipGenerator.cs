@@ -82,8 +82,8 @@ public class RandomShipGenerator : ShipGenerator {
 			}
 		}else{
 			foreach (Room r in ship.rooms){
-				int styleNr2 = Random.Range(0,styles.Count);
-				r.AddHull(styles[styleNr2]);
+				int styleNr = Random.Range(0,styles.Count);
+				r.AddHull(styles[styleNr]);
 			}
 		}
 	}
